@@ -4,6 +4,92 @@ using System.Windows.Forms;
 
 namespace SAN12TEXMOD
 {
+    public partial class Form1 : Form
+    {
+        private BINFMGR binmgr;
+
+        public Form1()
+        {
+            InitializeComponent();
+        }
+
+        private void ShowPreview(LTNODE node)
+        {
+            if (node.ChunkType == "IMG" || node.ChunkType == "GT1G")
+                pictureBox1.Image = binmgr.GetIMG(node);
+        }
+
+        private void openToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            openFileDialog1.FileName = "";
+            if (openFileDialog1.ShowDialog() != DialogResult.OK) return;
+            if (binmgr != null) binmgr.Close();
+            binmgr = new BINFMGR(openFileDialog1.FileName);
+            pictureBox1.Image = null;
+            treeView1.Nodes.Clear();
+            treeView1.Nodes.Add(binmgr.RootNode);
+            binmgr.RootNode.Expand();
+        }
+
+        private void treeView1_AfterSelect(object sender, TreeViewEventArgs e)
+        {
+            ShowPreview((LTNODE)e.Node);
+        }
+
+        private void exportToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            LTNODE node = treeView1.SelectedNode as LTNODE;
+            if (node == null) return;
+            saveFileDialog1.FileName = binmgr.GetChunkName(node);
+            if (saveFileDialog1.ShowDialog() == DialogResult.OK)
+                binmgr.ExportFile(node, saveFileDialog1.FileName);
+        }
+
+        private void replaceToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            LTNODE node = treeView1.SelectedNode as LTNODE;
+            if (node == null) return;
+            openFileDialog1.FileName = "";
+            if (openFileDialog1.ShowDialog() != DialogResult.OK) return;
+            binmgr.ReplaceFile(node, openFileDialog1.FileName);
+            ShowPreview(node);
+        }
+
+        private void saveToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            if (binmgr != null) binmgr.Save();
+        }
+
+        private void saveAsToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            if (binmgr == null) return;
+            saveFileDialog1.FileName = "";
+            if (saveFileDialog1.ShowDialog() == DialogResult.OK)
+                binmgr.Save(saveFileDialog1.FileName);
+        }
+
+        private void saveModToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            if (binmgr == null) return;
+            saveFileDialog1.FileName = "";
+            if (saveFileDialog1.ShowDialog() == DialogResult.OK)
+                MessageBox.Show(binmgr.SaveMod(saveFileDialog1.FileName));
+        }
+
+        private void impModToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            if (binmgr == null) return;
+            openFileDialog1.FileName = "";
+            if (openFileDialog1.ShowDialog() != DialogResult.OK) return;
+            binmgr.ImpMod(openFileDialog1.FileName);
+            if (treeView1.SelectedNode != null) ShowPreview((LTNODE)treeView1.SelectedNode);
+        }
+
+        private void Form1_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            if (binmgr != null) binmgr.Close();
+        }
+    }
     internal class BINFMGR
     {
         private string binfname;

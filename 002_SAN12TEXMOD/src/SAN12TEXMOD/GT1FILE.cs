@@ -7,22 +7,7 @@ using IO = System.IO;
 
 namespace SAN12TEXMOD
 {
-    interface IBinCHUNK : IHasKey
-    {
-        BINCHUNKTYPE ChunkType{get;}
-
-    }
-    interface IHasIMG : IBinCHUNK
-    {
-        void Replace(string fname);
-        byte[] getData();
-        Bitmap GetImg();
-        void ApplayMOD(MODCHUNK lmd);
-        void Export(string sname); 
-        void WriteData(IO.BinaryWriter w);
-        void ADDMOD(List<MODCHUNK> lmds);
-    }
-    class GT1GIMGCHUNK : IHasIMG
+    class GT1GIMGCHUNK : IBinCHUNK, IHasIMG
     {
         private BINCHUNKTYPE ccType;
         private IO.BinaryReader cr;
