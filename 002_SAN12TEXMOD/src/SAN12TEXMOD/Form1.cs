@@ -191,6 +191,11 @@ namespace SAN12TEXMOD
         public void Save(string sname)
         {
             BinaryWriter w = new BinaryWriter(File.Create(sname));
+            // The whole archive is copied first, so that the replaced chunks land on it as Save()
+            // writes them in place.
+            curfs.Position = 0;
+            curfs.CopyTo(w.BaseStream);
+            w.BaseStream.Position = 0;
             rootlink.WriteData(w);
             w.Flush();
             w.Close();
@@ -380,15 +385,14 @@ namespace SAN12TEXMOD
         public void Export(string sname)
         {
             BinaryWriter w = new BinaryWriter(File.Create(sname));
-            WriteData(w);
+            w.Write(getData());
             w.Flush();
             w.Close();
         }
         public void WriteData(BinaryWriter w)
         {
-            // An unchanged chunk writes nothing and leaves the original bytes in place. This only
-            // gives correct output when writing over the source stream, as Save() does.
-            // Save(string) and Export on an unchanged chunk produce gaps or empty files.
+            // An unchanged chunk writes nothing and leaves the original bytes in place, so the
+            // stream must already hold the archive, as in Save() and Save(string).
             if (IsReplaced)
                 w.Write(getData());
         }
