@@ -7,10 +7,12 @@ namespace SAN12TEXMOD
     public partial class Form1 : Form
     {
         private BINFMGR binmgr;
+        private S12FONT s12font;
 
         public Form1()
         {
             InitializeComponent();
+            comboBox1.SelectedIndex = 0;
         }
 
         private void ShowPreview(LTNODE node)
@@ -83,6 +85,55 @@ namespace SAN12TEXMOD
             if (openFileDialog1.ShowDialog() != DialogResult.OK) return;
             binmgr.ImpMod(openFileDialog1.FileName);
             if (treeView1.SelectedNode != null) ShowPreview((LTNODE)treeView1.SelectedNode);
+        }
+
+        private void openFontToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            openFileDialog1.FileName = "";
+            if (openFileDialog1.ShowDialog() != DialogResult.OK) return;
+            byte[] table = new byte[0];
+            openFileDialog2.FileName = "";
+            if (openFileDialog2.ShowDialog() == DialogResult.OK)
+                table = File.ReadAllBytes(openFileDialog2.FileName);
+            Microsoft.VisualBasic.VbStrConv[] convs = { Microsoft.VisualBasic.VbStrConv.None,
+                Microsoft.VisualBasic.VbStrConv.SimplifiedChinese, Microsoft.VisualBasic.VbStrConv.TraditionalChinese };
+            s12font = new S12FONT(File.ReadAllBytes(openFileDialog1.FileName), table, convs[comboBox1.SelectedIndex]);
+            s12font.Md = SetProgress;
+            listBox1.Items.Clear();
+            listBox1.Items.AddRange(s12font.GetCharList());
+            tabControl1.SelectedTab = tabPage2;
+        }
+
+        private void SetProgress(int pos)
+        {
+            progressBar1.Value = pos + 1;
+            progressBar1.Update();
+        }
+
+        private void listBox1_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            int i = listBox1.SelectedIndex;
+            if (i < 0) return;
+            pictureBox2.Image = s12font.GetF20(i);
+            pictureBox3.Image = s12font.GetF24(i);
+            pictureBox4.Image = s12font.GetF64(i);
+        }
+
+        private void rebuildFontToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            if (s12font == null || fontDialog1.ShowDialog() != DialogResult.OK) return;
+            s12font.buifnt = fontDialog1.Font;
+            progressBar1.Maximum = listBox1.Items.Count * 3;
+            s12font.ReBuild();
+            listBox1_SelectedIndexChanged(listBox1, EventArgs.Empty);
+        }
+
+        private void saveFontToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            if (s12font == null) return;
+            saveFileDialog1.FileName = "";
+            if (saveFileDialog1.ShowDialog() == DialogResult.OK)
+                s12font.Save(saveFileDialog1.FileName);
         }
 
         private void Form1_FormClosed(object sender, FormClosedEventArgs e)
