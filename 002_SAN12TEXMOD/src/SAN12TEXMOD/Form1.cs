@@ -800,6 +800,7 @@ namespace SAN12TEXMOD
             string bpth = Path.GetDirectoryName(fname);
             System.Collections.Generic.Dictionary<string, string> fnamedic = new System.Collections.Generic.Dictionary<string, string>();
             AddPthDic(fnamedic, bpth, "*.tga");
+            AddPthDic(fnamedic, bpth, "*.TGA");
             AddPthDic(fnamedic, bpth, "*.bmp");
             AddPthDic(fnamedic, bpth, "*.png");
             AddPthDic(fnamedic, bpth, "*.jpg");

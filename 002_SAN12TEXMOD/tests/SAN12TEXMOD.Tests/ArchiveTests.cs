@@ -162,15 +162,19 @@ namespace SAN12TEXMOD.Tests
         }
 
         [Fact]
-        public void ReplacesAnImgFromAPngOrAnExportedTga()
+        public void ReplacesFromAPngOrTheFilesThatExportWrote()
         {
             var mgr = new BINFMGR(archive);
-            mgr.ReplaceFile(Node(mgr, 1, 0), File8x8("new.png", Gradient));
-            Assert.Equal(Pixels(Gradient), Pixels(mgr.GetIMG(Node(mgr, 1, 0)).GetPixel));
+            mgr.ReplaceFile(Node(mgr, 1, 1), File8x8("new.png", Gradient));
+            Assert.Equal(Pixels(Gradient), Pixels(mgr.GetIMG(Node(mgr, 1, 1)).GetPixel));
 
-            string tga = Path.Combine(dir, "_root_1_1.TGA");
-            mgr.ExportFile(Node(mgr, 1, 1), tga);
-            mgr.ReplaceFile(Node(mgr, 1, 0), tga);
+            // The whole LINK takes back the files that its export wrote, named by key, here with
+            // image 1's TGA in the place of image 0's.
+            string outDir = Path.Combine(dir, "out");
+            Directory.CreateDirectory(outDir);
+            mgr.ExportFile(mgr.RootNode, Path.Combine(outDir, "_root.LINK"));
+            File.Copy(Path.Combine(outDir, "_root_1_1.TGA"), Path.Combine(outDir, "_root_1_0.TGA"), true);
+            mgr.ReplaceFile(mgr.RootNode, Path.Combine(outDir, "_root.LINK"));
             mgr.Save();
             mgr.Close();
             Assert.Equal(Patched(Archive(), Image0 + 8, Image(13).Skip(8).ToArray()), File.ReadAllBytes(archive));
