@@ -233,11 +233,12 @@ namespace SAN12TEXMOD
         }
         public void Save()
         {
-            // The archive is overwritten in place through the open file stream. The writer is left
-            // unclosed, since closing it would close curfs.
+            // The archive is overwritten in place through the open file stream. The writer is flushed
+            // but left unclosed, since closing it would close curfs.
             BinaryWriter w = new BinaryWriter(curfs);
             w.BaseStream.Position = 0;
             rootlink.WriteData(w);
+            w.Flush();
         }
         public void Save(string sname)
         {

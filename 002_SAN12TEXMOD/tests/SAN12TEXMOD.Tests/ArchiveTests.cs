@@ -187,9 +187,19 @@ namespace SAN12TEXMOD.Tests
             string shorter = Path.Combine(dir, "short.bin");
             File.WriteAllBytes(shorter, Encoding.ASCII.GetBytes("DATA_SHORT"));
             mgr.ReplaceFile(Node(mgr, 0), shorter);
+            // The inner LINK's child is the last chunk that Save() writes.
+            string text = Path.Combine(dir, "text.bin"), expected = Path.Combine(dir, "expected.bin");
+            File.WriteAllBytes(text, Chunk("TEXT", 24, 3));
+            mgr.ReplaceFile(Node(mgr, 2, 0), text);
             mgr.Save();
+            File.WriteAllBytes(expected, Patched(Patched(Archive(), Plain, Encoding.ASCII.GetBytes("DATA_SHORT")), Inner + 48, Chunk("TEXT", 24, 3)));
+            // The archive is still open here, so another process reads it.
+            using (var cmp = System.Diagnostics.Process.Start("cmp", "\"" + expected + "\" \"" + archive + "\""))
+            {
+                cmp.WaitForExit();
+                Assert.Equal(0, cmp.ExitCode);
+            }
             mgr.Close();
-            Assert.Equal(Patched(Archive(), Plain, Encoding.ASCII.GetBytes("DATA_SHORT")), File.ReadAllBytes(archive));
         }
 
         [Fact]
