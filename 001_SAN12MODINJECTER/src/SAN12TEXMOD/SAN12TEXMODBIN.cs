@@ -200,7 +200,7 @@ namespace SAN12TEXMOD
         public void Export(string sname)
         {
             BinaryWriter cw = new BinaryWriter(File.Create(sname));
-            WriteData(cw);
+            cw.Write(getData());
             cw.Flush();
             cw.Close();
         }
@@ -509,6 +509,9 @@ namespace SAN12TEXMOD
         public void Save(string sname)
         {
             BinaryWriter w = new BinaryWriter(File.Create(sname));
+            curfs.Position = 0;
+            curfs.CopyTo(w.BaseStream);
+            w.BaseStream.Position = 0;
             rootlink.WriteData(w);
             w.Flush();
             w.Close();

@@ -129,5 +129,23 @@ namespace SAN12MODINJECTER.Tests
             Array.Copy(Enumerable.Repeat((byte)0xAA, 32).ToArray(), 0, expected, 0x20, 32);
             Assert.Equal(expected, File.ReadAllBytes(archive));
         }
+
+        [Fact]
+        public void ExportsAPlainChunkAndSavesTheWholeArchiveAsAnotherFile()
+        {
+            string archive = Write("a.bin", Archive()), exported = Path.Combine(dir, "plain.bin"), copy = Path.Combine(dir, "copy.bin");
+            var mgr = new SAN12TEXMOD.BINFMGR(archive);
+            var plain = (SAN12TEXMOD.LTNODE)mgr.RootNode.Nodes[0];
+            mgr.ExportFile(plain, exported);
+            Assert.Equal(Archive().Skip(0x20).Take(32), File.ReadAllBytes(exported));
+
+            mgr.ReplaceFile(plain, Write("new.bin", Enumerable.Repeat((byte)0xAA, 32).ToArray()));
+            mgr.Save(copy);
+            mgr.Close();
+            byte[] expected = Archive();
+            Array.Copy(Enumerable.Repeat((byte)0xAA, 32).ToArray(), 0, expected, 0x20, 32);
+            Assert.Equal(expected, File.ReadAllBytes(copy));
+            Assert.Equal(Archive(), File.ReadAllBytes(archive));
+        }
     }
 }
