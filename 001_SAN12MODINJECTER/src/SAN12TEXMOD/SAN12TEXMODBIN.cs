@@ -63,7 +63,7 @@ namespace SAN12TEXMOD
         /// </summary>
         public TGAFILE(string tagf)
         {
-            BinaryReader resr = new BinaryReader(File.OpenRead(tagf));
+            BinaryReader resr = new BinaryReader(new MemoryStream(File.ReadAllBytes(tagf)));
             resr.BaseStream.Position = 0x0C;
             imgw = resr.ReadUInt16();
             imgh = resr.ReadUInt16();
@@ -422,7 +422,8 @@ namespace SAN12TEXMOD
             rootNode = new LTNODE("", "root", "ROOT");
             curfs = File.Open(bfname, FileMode.Open);
             r = new BinaryReader(curfs);
-            rootlink = new LINKDAT(r, 0, rootNode);
+            try { rootlink = new LINKDAT(r, 0, rootNode); }
+            catch { curfs.Close(); throw; }
             rootlink.isroot = true;
             AddToDic(chunkdic, rootlink);
         }
@@ -666,7 +667,8 @@ namespace SAN12TEXMOD
                 cinfos[i].offset = offs[i];
                 cinfos[i].len = offs[i + 1] - offs[i];
             }
-            cinfos[fnum - 1].len -= defoffset;
+            if (fnum > 0)
+                cinfos[fnum - 1].len -= defoffset;
 
             for (int i = 0; i < fnum; i++)
             {
@@ -789,7 +791,6 @@ namespace SAN12TEXMOD
         {
             if (File.Exists(fname))
             {
-                IsReplaced = true;
                 //尝试随便开一个位图
                 Bitmap bmp = null;
                 try { bmp = new Bitmap(fname); }
@@ -810,7 +811,7 @@ namespace SAN12TEXMOD
                   ImageLockMode.WriteOnly, imbmp.PixelFormat);
                     Marshal.Copy(tmpt.imgdatas, 0, imdata.Scan0, tmpt.imgh * tmpt.imgw * 4);
                     imbmp.UnlockBits(imdata);
-                    imbmp = new Bitmap(imbmp, imgw, imgh);
+                    imbmp = Resize(imbmp, imgw, imgh);
                     imdata = imbmp.LockBits(new Rectangle(0, 0, imbmp.Width, imbmp.Height),
                   ImageLockMode.ReadOnly, imbmp.PixelFormat);
                     Repdata = new byte[imgw * imgh * 4 + 8];
@@ -832,6 +833,7 @@ namespace SAN12TEXMOD
                     bmp.UnlockBits(imdata);
                     bmp.Dispose();
                 }
+                IsReplaced = true;
             }
         }
 
