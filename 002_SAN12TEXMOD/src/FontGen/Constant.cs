@@ -177,7 +177,9 @@ namespace FontGen
 				// Packed mode undoes the narrowing so its own wrap test can add starx itself; it
 				// is taken off again after the loop so the final restore balances.
 				prams.PicWidth += prams.starx;
+				format.Dispose();
 				format = new StringFormat(System.Drawing.StringFormat.GenericTypographic);
+				format.Dispose();
 				format = new StringFormat(System.Drawing.StringFormat.GenericDefault);
 				var gpp = new System.Drawing.Drawing2D.GraphicsPath();
 				// A full block glyph sets a reference box for every character, so short glyphs get
@@ -296,6 +298,7 @@ namespace FontGen
 						matrix = new Matrix(1, 0, 0, 1, (charinfo[i].pos.X + bbp.X)+0.3f, charinfo[i].pos.Y + bbp.Y-0.3f);
 						gp.Transform(matrix);
 					}
+					matrix.Dispose();
 					if (o)
 					{
 
@@ -607,7 +610,7 @@ namespace FontGen
 		/// </summary>
 		public string ReadFontChars(string fname)
 		{
-			BinaryReader br = new BinaryReader(File.OpenRead(fname));
+			BinaryReader br = new BinaryReader(new MemoryStream(File.ReadAllBytes(fname)));
 			br.BaseStream.Position = 16;
 			int len = br.ReadInt32();
 			char[] chars = new char[len];

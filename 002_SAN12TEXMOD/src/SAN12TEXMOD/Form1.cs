@@ -165,14 +165,22 @@ namespace SAN12TEXMOD
             rootNode = new LTNODE("", "root", "ROOT");
             curfs = File.Open(bfname, FileMode.Open);
             r = new BinaryReader(curfs);
-            rootlink = new LINKDAT(r, 0, rootNode);
+            try
+            {
+                rootlink = new LINKDAT(r, 0, rootNode);
+            }
+            catch
+            {
+                curfs.Close();
+                throw;
+            }
             rootlink.isroot = true;
 
             AddToDic(chunkdic, rootlink);
         }
         public void ImpMod(string fname)
         {
-            BinaryReader cr = new BinaryReader(File.OpenRead(fname));
+            BinaryReader cr = new BinaryReader(new MemoryStream(File.ReadAllBytes(fname)));
             // The 12 bytes skipped are the three magic words that SaveMod writes. The next value
             // is the format version.
             cr.BaseStream.Position = 12;
@@ -768,7 +776,8 @@ namespace SAN12TEXMOD
             // The last child's length is measured from the end-of-chunk size, but child data
             // starts defoffset bytes later, so defoffset is removed once. For example, with
             // fileSize 1000, defoffset 64 and a last offset of 600, the length is 400 - 64 = 336.
-            cinfos[fnum - 1].len -= defoffset;
+            if (fnum > 0)
+                cinfos[fnum - 1].len -= defoffset;
             for (int i = 0; i < fnum; i++)
             {
                 r.BaseStream.Position = cinfos[i].offset + bpos;
@@ -849,7 +858,7 @@ namespace SAN12TEXMOD
         public byte[] imgdatas;
         public TGAFILE(string tagf)
         {
-            BinaryReader tr = new BinaryReader(File.OpenRead(tagf));
+            BinaryReader tr = new BinaryReader(new MemoryStream(File.ReadAllBytes(tagf)));
             tr.BaseStream.Position = 12;
             imgw = tr.ReadUInt16();
             imgh = tr.ReadUInt16();

@@ -55,6 +55,7 @@ namespace SAN12TEXMOD
         private Bitmap Resize(Bitmap inbm, int nw, int nh)
         {
             Bitmap Resbm=new Bitmap(inbm, nw, nh);
+            inbm.Dispose();
             return Resbm;
         }
         
@@ -95,8 +96,8 @@ namespace SAN12TEXMOD
             if ((imgh == 0) || (imgw == 0)) return;
             if (IO.File.Exists(fname))
             {
-                // This is set before decoding and cleared again only when the TGA path fails.
-                IsReplaced = true;
+                // This is set only once Repdata holds the new pixels, and cleared again when the
+                // TGA path fails.
                 Bitmap bmp = null;
                 try
                 {
@@ -122,7 +123,7 @@ namespace SAN12TEXMOD
                         // The picture is scaled to the chunk's own power-of-two size so that its
                         // pixel count matches the header.
                         if ((imgh != img.Height) || (imgw != img.Width))
-                            img = new Bitmap(img, imgw, imgh);
+                            img = Resize(img, imgw, imgh);
                         bmpd = img.LockBits(new Rectangle(0, 0, img.Width, img.Height), ImageLockMode.ReadOnly, img.PixelFormat);
                         // The replacement is always the 8 header bytes of the original chunk
                         // followed by imgw * imgh * 4 bytes of 32-bit pixels, e.g. 64x64 gives
@@ -132,6 +133,7 @@ namespace SAN12TEXMOD
                         System.Runtime.InteropServices.Marshal.Copy(bmpd.Scan0, Repdata, 8, imgw * imgh * 4);
                         img.UnlockBits(bmpd);
                         img.Dispose();
+                        IsReplaced = true;
                     }
                 }
                 else
@@ -144,6 +146,7 @@ namespace SAN12TEXMOD
                     System.Runtime.InteropServices.Marshal.Copy(bmpd.Scan0, Repdata, 8, imgw * imgh * 4);
                     bmp.UnlockBits(bmpd);
                     bmp.Dispose();
+                    IsReplaced = true;
                 }
             }
         }
