@@ -61,9 +61,9 @@ namespace SAN12TEXMOD
         /// <summary>
         /// 读取tga文件，返回值为32BPP数据
         /// </summary>
-        public TGAFILE(string tagf)
+        public TGAFILE(string fname)
         {
-            BinaryReader resr = new BinaryReader(new MemoryStream(File.ReadAllBytes(tagf)));
+            BinaryReader resr = new BinaryReader(new MemoryStream(File.ReadAllBytes(fname)));
             resr.BaseStream.Position = 0x0C;
             imgw = resr.ReadUInt16();
             imgh = resr.ReadUInt16();
@@ -71,12 +71,11 @@ namespace SAN12TEXMOD
             if (imgfmt == 0x0820)
             {
                 imgdatas = new byte[imgw * imgh * 4];
-                byte[] bbbf = resr.ReadBytes(imgw * imgh * 4);
-                int tmp = imgh - 1;
+                byte[] srcData = resr.ReadBytes(imgw * imgh * 4);
                 for (int i = 0; i < imgh; i++)
                 {
-                    int dest = (tmp - i) * imgw * 4, sour = i * imgw * 4;
-                    Array.Copy(bbbf, dest, imgdatas, sour, imgw * 4);
+                    int dest = (imgh - 1 - i) * imgw * 4, sour = i * imgw * 4;
+                    Array.Copy(srcData, dest, imgdatas, sour, imgw * 4);
                 }
             }
             else if (imgfmt == 0x2020 || imgfmt == 0x2820)
@@ -289,7 +288,7 @@ namespace SAN12TEXMOD
                 cinfos[i].offset = r.ReadInt32();
                 cinfos[i].len = r.ReadInt32();
             }
-            Blank = r.ReadBytes((int)cinfos[0].offset + bpos - (int)(r.BaseStream.Position));
+            Blank = r.ReadBytes(cinfos[0].offset + bpos - (int)r.BaseStream.Position);
 
             for (i = 0; i < fnum; i++)
             {
@@ -352,21 +351,21 @@ namespace SAN12TEXMOD
 
         private string GetNodeName(BinaryReader r, int len)
         {
-            byte[] bbbf = r.ReadBytes(8);
+            byte[] headbuf = r.ReadBytes(8);
             r.BaseStream.Position -= 8;
-            return GetNodeName(bbbf, r, len);
+            return GetNodeName(headbuf, r, len);
         }
-        private string GetNodeName(byte[] bbbf, BinaryReader r, int len)
+        private string GetNodeName(byte[] headbuf, BinaryReader r, int len)
         {
-            UInt32 nh = GetBigEndianHeader(bbbf);
-            string tabn = nh.ToString("X8");
+            UInt32 nh = GetBigEndianHeader(headbuf);
+            string nodename = nh.ToString("X8");
 
             if (System.Enum.IsDefined(typeof(HEADTAG), nh))
             {
                 HEADTAG nt = (HEADTAG)nh;
-                tabn = nt.ToString();
+                nodename = nt.ToString();
             }
-            return tabn;
+            return nodename;
         }
         public static UInt32 GetBigEndianHeader(byte[] buf)
         {
@@ -534,15 +533,15 @@ namespace SAN12TEXMOD
                     cdic.Add(pLink.children[i].KEY, pLink.children[i]);
             }
         }
-        public void AddToDic(Dictionary<string, IBinCHUNK> cdic, GT1GIMG pLink)
+        public void AddToDic(Dictionary<string, IBinCHUNK> cdic, GT1GIMG pGT1G)
         {
-            cdic.Add(pLink.KEY, pLink);
-            int cnum = pLink.ChildNum;
+            cdic.Add(pGT1G.KEY, pGT1G);
+            int cnum = pGT1G.ChildNum;
             for (int i = 0; i < cnum; i++)
             {
-                if (pLink.children[i] == null)
+                if (pGT1G.children[i] == null)
                     continue;
-                cdic.Add(pLink.children[i].KEY, pLink.children[i]);
+                cdic.Add(pGT1G.children[i].KEY, pGT1G.children[i]);
             }
         }
 
