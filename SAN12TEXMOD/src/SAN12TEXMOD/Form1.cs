@@ -185,7 +185,7 @@ namespace SAN12TEXMOD
             // is the format version.
             cr.BaseStream.Position = 12;
             int modver = cr.ReadInt32();
-            if ((modver != 1))
+            if (modver != 1)
             {
                 cr.Close();
                 MessageBox.Show("不支持此版本MOD文件");
@@ -222,9 +222,9 @@ namespace SAN12TEXMOD
             BinaryWriter w = new BinaryWriter(File.Create(fname));
             // The file layout is three magic words, version 1, a record count, then MODCHUNK
             // records. ImpMod reads the same layout.
-            w.Write((UInt32)0x204D4433); //"3DM "
-            w.Write((UInt32)0x20444F4D);//"MOD "
-            w.Write((UInt32)0x4C4F4F54);// "TOOL"
+            w.Write(0x204D4433); //"3DM "
+            w.Write(0x20444F4D);//"MOD "
+            w.Write(0x4C4F4F54);// "TOOL"
             w.Write(1);
 
             w.Write(Modlist.Count);
@@ -277,13 +277,13 @@ namespace SAN12TEXMOD
                     cdic.Add(pLink.children[i].KEY, pLink.children[i]);
             }
         }
-        public void AddToDic(System.Collections.Generic.Dictionary<string, IBinCHUNK> cdic, GT1GIMG pLink)
+        public void AddToDic(System.Collections.Generic.Dictionary<string, IBinCHUNK> cdic, GT1GIMG pGT1G)
         {
-            cdic.Add(pLink.KEY, pLink);
-            for (int i = 0; i < pLink.ChildNum; i++)
+            cdic.Add(pGT1G.KEY, pGT1G);
+            for (int i = 0; i < pGT1G.ChildNum; i++)
             {
-                if (pLink.children[i] == null) continue;
-                cdic.Add(pLink.children[i].KEY, pLink.children[i]);
+                if (pGT1G.children[i] == null) continue;
+                cdic.Add(pGT1G.children[i].KEY, pGT1G.children[i]);
             }
         }
         public string GetChunkName(LTNODE tNode)
@@ -337,11 +337,11 @@ namespace SAN12TEXMOD
         }
         public void Read(BinaryReader r)
         {
-            int tlen = r.ReadInt32();
-            key = System.Text.Encoding.UTF8.GetString(r.ReadBytes(tlen));
+            int keylen = r.ReadInt32();
+            key = System.Text.Encoding.UTF8.GetString(r.ReadBytes(keylen));
             offset = r.ReadInt32();
-            int newlen = r.ReadInt32();
-            data = r.ReadBytes(newlen);
+            int datalen = r.ReadInt32();
+            data = r.ReadBytes(datalen);
 
         }
     }
@@ -551,17 +551,17 @@ namespace SAN12TEXMOD
             for (int i = 0; i < fnum; i++)
             {
                 if (cinfos[i].len == 0)
-                    continue;;
+                    continue;
                 r.BaseStream.Position = cinfos[i].offset + bpos;
-                string curchunk = GetNodeName(r, cinfos[i].len);
-                LTNODE newNode = new LTNODE(i.ToString(), i.ToString(), curchunk);
+                string chunkname = GetNodeName(r, cinfos[i].len);
+                LTNODE newNode = new LTNODE(i.ToString(), i.ToString(), chunkname);
                 self.Nodes.Add(newNode);
                 
-                if (curchunk.StartsWith("LINK"))
+                if (chunkname.StartsWith("LINK"))
                 {
                     children[i] = new LINKDAT(r, cinfos[i].offset + bpos, newNode);
                 }
-                else if (curchunk.StartsWith("GT1G"))
+                else if (chunkname.StartsWith("GT1G"))
                 {
                     children[i] = new GT1GIMG(r, cinfos[i].offset + bpos, newNode);
                 }
@@ -591,8 +591,8 @@ namespace SAN12TEXMOD
                 if (children[i] == null) continue;
                 // Replacement files are looked up by the same key and extension naming that Export
                 // uses, in the chosen file's directory.
-                string k2 = bpth + "\\" + children[i].KEY + "." + children[i].ChunkType.ToString();
-                children[i].Replace(k2);
+                string tname = bpth + "\\" + children[i].KEY + "." + children[i].ChunkType.ToString();
+                children[i].Replace(tname);
             }
         }
         public void ADDMOD(System.Collections.Generic.List<MODCHUNK> lmds)
@@ -615,22 +615,22 @@ namespace SAN12TEXMOD
         }
         private string GetNodeName( BinaryReader r,int len)
         {
-            byte[] bbbf = r.ReadBytes(8);
+            byte[] headbuf = r.ReadBytes(8);
             // The header is peeked and then rewound, so child constructors read from the chunk
             // start.
             r.BaseStream.Position -= 8;
-            return GetNodeName(bbbf, r, len);
+            return GetNodeName(headbuf, r, len);
         }
-        private string GetNodeName(byte[] bbbf, BinaryReader r,int len)
+        private string GetNodeName(byte[] headbuf, BinaryReader r,int len)
         {
-            UInt32 head = GetBigEndianHeader(bbbf);
-            string lrstr = head.ToString("X8");
+            UInt32 head = GetBigEndianHeader(headbuf);
+            string nodename = head.ToString("X8");
             if (Enum.IsDefined(typeof(HEADTAG), head))
             {
-                HEADTAG sl = (HEADTAG)head;
-                lrstr = sl.ToString();
+                HEADTAG nt = (HEADTAG)head;
+                nodename = nt.ToString();
             }
-            return lrstr;
+            return nodename;
         }
         public static UInt32 GetBigEndianHeader(byte[] buf)
         {
@@ -856,9 +856,9 @@ namespace SAN12TEXMOD
         public int imgw;
         public int imgh;
         public byte[] imgdatas;
-        public TGAFILE(string tagf)
+        public TGAFILE(string fname)
         {
-            BinaryReader tr = new BinaryReader(new MemoryStream(File.ReadAllBytes(tagf)));
+            BinaryReader tr = new BinaryReader(new MemoryStream(File.ReadAllBytes(fname)));
             tr.BaseStream.Position = 12;
             imgw = tr.ReadUInt16();
             imgh = tr.ReadUInt16();
@@ -872,10 +872,9 @@ namespace SAN12TEXMOD
                 imgdatas = new byte[imgw * imgh * 4];
                 //翻转图像  2013/4/21
                 byte[] srcData = tr.ReadBytes(imgw * imgh * 4); 
-                int yy = imgh - 1;
                 for (int y = 0; y < imgh; y++)
                 {
-                    int d = (yy - y) * imgw * 4;
+                    int d = (imgh - 1 - y) * imgw * 4;
                     int s = y * imgw * 4;
                     Array.Copy(srcData, d, imgdatas, s, imgw * 4);
                 }
@@ -895,7 +894,7 @@ namespace SAN12TEXMOD
             BinaryWriter w = new BinaryWriter(File.Create(sname));
             // This writes an uncompressed true-colour header: image type 2 and zero colour-map
             // fields, followed by the width and height.
-            w.Write((UInt32)0x00020000);
+            w.Write(0x00020000);
             w.Write(0);
             w.Write(0);
             // Dimensions are truncated to 16 bits, so anything over 65535 wraps.
