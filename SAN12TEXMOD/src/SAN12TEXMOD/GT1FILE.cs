@@ -83,12 +83,12 @@ namespace SAN12TEXMOD
         {
             cr.BaseStream.Position = bpos;
             header = cr.ReadBytes(8);
-            int b0 = header[2];
+            int wh = header[2];
             // The high nibble n of header byte 2 gives height 2 << (n - 1), i.e. 2^n; a nibble of
             // 3 gives 8, 8 gives 256. A nibble of 0 makes a negative shift count, which C# masks
             // to 31, so the size is not 1.
-            imgh = 2 << (((b0 >> 4) & 0x0F) - 1);
-            imgw = 2 << ((b0 & 0x0F) - 1);
+            imgh = 2 << (((wh >> 4) & 0x0F) - 1);
+            imgw = 2 << ((wh & 0x0F) - 1);
         }
 
         public void Replace(string fname)
@@ -177,9 +177,7 @@ namespace SAN12TEXMOD
             // The pixels are always read from the game data, skipping the 8-byte header, so a
             // replacement is never exported.
             cr.BaseStream.Position = bpos + 8;
-            byte[] dat;
-            dat = cr.ReadBytes(imgw * imgh * 4);
-            TGAFILE.SaveTGA(sname, dat, imgw, imgh);
+            TGAFILE.SaveTGA(sname, cr.ReadBytes(imgw * imgh * 4), imgw, imgh);
         }
 
         public void ApplayMOD(MODCHUNK lmd)
@@ -203,18 +201,18 @@ namespace SAN12TEXMOD
                         Repdata = (byte[])lmd.data.Clone();
                         // The size is recomputed from the mod's own header, because a shorter
                         // forced import may describe a smaller image than the game data does.
-                        byte b0 = Repdata[2];
-                        imgh = 2 << (((b0 >> 4) & 0x0F) - 1);
-                        imgw = 2 << ((b0 & 0x0F) - 1);
+                        byte wh = Repdata[2];
+                        imgh = 2 << (((wh >> 4) & 0x0F) - 1);
+                        imgw = 2 << ((wh & 0x0F) - 1);
                     }
                 }
                 else
                 {
                     IsReplaced = true;
                     Repdata = (byte[])lmd.data.Clone();
-                    byte b0 = Repdata[2];
-                    imgh = 2 << (((b0 >> 4) & 0x0F) - 1);
-                    imgw = 2 << ((b0 & 0x0F) - 1);
+                    byte wh = Repdata[2];
+                    imgh = 2 << (((wh >> 4) & 0x0F) - 1);
+                    imgw = 2 << ((wh & 0x0F) - 1);
                 }
             }
         }
@@ -223,13 +221,13 @@ namespace SAN12TEXMOD
         {
             if (IsReplaced)
             {
-                MODCHUNK MMM;
-                MMM.data = (byte[])Repdata.Clone();
-                MMM.key = key;
+                MODCHUNK lmd;
+                lmd.data = (byte[])Repdata.Clone();
+                lmd.key = key;
                 // The offset recorded is the chunk start, header included, which is where
                 // WriteData's bytes belong.
-                MMM.offset =bpos;
-                lmds.Add(MMM);
+                lmd.offset =bpos;
+                lmds.Add(lmd);
             }
         }
 
