@@ -83,10 +83,10 @@ namespace FontGen
 			//设置呈现质量
 			g.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
 			//背景填充色
-			bool o = prams.outlinew != 0f;
+			bool outline = prams.outlinew != 0f;
 			// An outline or Noback gives a transparent canvas; a solid fill would show behind the
 			// outline stroke.
-			if (!o && !prams.Noback)
+			if (!outline && !prams.Noback)
 				g.Clear(prams.backColor);
 			else g.Clear(System.Drawing.Color.FromArgb(0, prams.brushColor));
 			
@@ -288,7 +288,7 @@ namespace FontGen
 					// With an outline the path is drawn at a fixed (20,20) offset on the 177-pixel
 					// scratch layer and then copied to the slot; glyphs with outline bigger than
 					// about 157 pixels are clipped there.
-					if (o)
+					if (outline)
 					{
 						matrix = new Matrix(1, 0, 0, 1, 20, 20);
 						gp.Transform(matrix);
@@ -299,7 +299,7 @@ namespace FontGen
 						gp.Transform(matrix);
 					}
 					matrix.Dispose();
-					if (o)
+					if (outline)
 					{
 
 						g2.Clear(Color.Transparent);
@@ -384,13 +384,13 @@ namespace FontGen
 		/// The bitmap is stored, not copied; Removediej disposes it, so the caller must not use it
 		/// again after that.
 		/// </summary>
-		public void Adddiej(Bitmap bmmm)
+		public void Adddiej(Bitmap diejbmp)
 		{
-			diej = bmmm;
+			diej = diejbmp;
 			allowd = true;
 			// Packed mode keeps glyphs out of the rows above this height while they lie left of
 			// the overlay width.
-			prams.diejHeigth = bmmm.Height;
+			prams.diejHeigth = diejbmp.Height;
 		}
 		public void Removediej()
 		{

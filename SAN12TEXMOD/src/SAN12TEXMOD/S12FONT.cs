@@ -29,9 +29,9 @@ namespace SAN12TEXMOD
         public delegate void MyDelegate(int pos);
         public MyDelegate Md;
 
-        public S12FONT(byte[] sfdat, byte[] sptrs, VbStrConv vvv)
+        public S12FONT(byte[] sfdat, byte[] table, VbStrConv conv)
         {
-            vbcon = vvv;
+            vbcon = conv;
             buif = new FontGen.BuildeFont();
             Encoding codepages = Encoding.GetEncoding("SHIFT-JIS");
             BinaryReader br = new BinaryReader(new MemoryStream(sfdat));
@@ -39,7 +39,7 @@ namespace SAN12TEXMOD
             fdat=new FONTDATA[filenum];
             chbyts = br.ReadBytes(filenum * 2);
             byte[] bytelist = new byte[2];
-            TRANSER transer=new TRANSER(sptrs);
+            TRANSER transer=new TRANSER(table);
             hsmul = new List<char>();
             for (int i = 0; i < filenum; i++)
             {
@@ -164,12 +164,12 @@ namespace SAN12TEXMOD
                 for (int x = 0; x < w / 2; x++)
                 {
                     int dat = data[y * w / 2 + x];
-                    int ww=dat & 0xF0;
-                    bm.SetPixel(x * 2 + 1, y, System.Drawing.Color.FromArgb(255,ww, ww, ww));
+                    int gray=dat & 0xF0;
+                    bm.SetPixel(x * 2 + 1, y, System.Drawing.Color.FromArgb(255,gray, gray, gray));
                     // Shifting left then masking moves the low nibble up, e.g. 0x3A gives 0xA0 for
                     // the even pixel.
-                    ww=(dat<<4) & 0xF0;
-                    bm.SetPixel(x * 2, y, System.Drawing.Color.FromArgb(255, ww, ww, ww));
+                    gray=(dat<<4) & 0xF0;
+                    bm.SetPixel(x * 2, y, System.Drawing.Color.FromArgb(255, gray, gray, gray));
                 }
             }
             return bm;

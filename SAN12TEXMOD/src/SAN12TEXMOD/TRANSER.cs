@@ -74,33 +74,33 @@ namespace SAN12TEXMOD
         }
         public string Trans2Str( string instr)
         {
-            char[] xdc = instr.ToCharArray();
-            for (int i = 0; i < xdc.Length; i++)
+            char[] chars = instr.ToCharArray();
+            for (int i = 0; i < chars.Length; i++)
             {
-                xdc[i] = (char)charid[xdc[i]];
+                chars[i] = (char)charid[chars[i]];
             }
-            return new string(xdc);
+            return new string(chars);
         }
         /// <summary>
         /// This performs the same forward mapping as Trans2Str.
         /// </summary>
         public string Trans2StrNoCov(string instr)
         {
-            char[] xdc = instr.ToCharArray();
-            for (int i = 0; i < xdc.Length; i++)
+            char[] chars = instr.ToCharArray();
+            for (int i = 0; i < chars.Length; i++)
             {
-                xdc[i] = (char)charid[xdc[i]];
+                chars[i] = (char)charid[chars[i]];
             }
-            return new string(xdc);
+            return new string(chars);
         }
         public string Trans2StrInv( string instr)
         {
-            char[] xdc = instr.ToCharArray();
-            for (int i = 0; i < xdc.Length; i++)
+            char[] chars = instr.ToCharArray();
+            for (int i = 0; i < chars.Length; i++)
             {
-                xdc[i] = (char)invcharid[xdc[i]];
+                chars[i] = (char)invcharid[chars[i]];
             }
-            return new string(xdc);
+            return new string(chars);
         }
     }
 }
